@@ -10,8 +10,6 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using RalteRix.Shared.Common;
-using RalteRix.Shared.Common.Models;
 using RalteRix.Shared.Extensions;
 using RalteRix.Shared.Helpers;
 
@@ -184,11 +182,11 @@ namespace GARTELIX.ConfigModule.Services
                         LogBackupResult(taskName, backupRootDir, $"文件[{source.SourcePath}]无效，跳过");
                     }
 
-                    else if (source.SourceType == SourceType.File) // 文件直接复制
+                    else if (source.SourceType == BackupSourceType.File) // 文件直接复制
                     {
                         versionInfo.AddBackup(source); // 添加到备份
                     }
-                    else if (source.SourceType == SourceType.Dir) // 获取整个目录
+                    else if (source.SourceType == BackupSourceType.Directory) // 获取整个目录
                     {
                         List<BackupFile> filesToBackup = new List<BackupFile>();
                         // A depth of 3 collects files from this folder and up to three folder

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using RalteRix.Shared.Extensions;
+using RalteRix.WPF.ViewModels;
 using LayUI.Wpf.Enum;
 using System.IO;
 using System.Windows;

@@ -1,3 +1,9 @@
+using GARTELIX.BackupConfigModule.Navigation;
+using GARTELIX.ConfigModule.Mappings;
+using GARTELIX.ConfigModule.Services;
+using GARTELIX.ConfigModule.ViewModels;
+using GARTELIX.ConfigModule.Views;
+using LayUI.Wpf.Global;
 using Prism.Ioc;
 using Prism.Modularity;
 
@@ -11,6 +17,17 @@ namespace RalteRix.ConfigModule
         /// <inheritdoc/>
         public void OnInitialized(IContainerProvider containerProvider)
         {
+        }
+
+        /// <inheritdoc/>
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            ConfigBackupMappingConfig.Register();
+            containerRegistry.RegisterSingleton<ConfigCacheService>();
+            containerRegistry.RegisterSingleton<BackupExecuteService>();
+            containerRegistry.Register<ConfigMainViewModel>();
+            containerRegistry.Register<BackupAddViewModel>();
+            LayDialog.RegisterDialog<BackupAddView>(BackupNavigationConstants.BackupAddView);
         }
     }
 }
