@@ -1,5 +1,10 @@
+using System.Reflection;
+using LayUI.Wpf.Global;
 using Prism.Ioc;
 using Prism.Modularity;
+using RalteRix.AppUpdateModule.Services;
+using RalteRix.AppUpdateModule.ViewModels;
+using RalteRix.AppUpdateModule.Views;
 
 namespace RalteRix.AppUpdateModule
 {
@@ -7,6 +12,13 @@ namespace RalteRix.AppUpdateModule
     {
         public void OnInitialized(IContainerProvider containerProvider)
         {
+        }
+
+        public void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterInstance(new AppUpdateService(Assembly.GetEntryAssembly().GetName().Name));
+            containerRegistry.Register<AppUpdateViewModel>();
+            LayDialog.RegisterDialog<AppUpdateView>(nameof(AppUpdateView));
         }
     }
 }

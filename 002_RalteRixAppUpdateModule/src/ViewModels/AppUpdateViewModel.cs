@@ -2,7 +2,6 @@ using GARTELIX.ConfigModule.ViewModels;
 using Prism.Commands;
 using Prism.Ioc;
 using Prism.Mvvm;
-using Prism.Services.Dialogs;
 using System;
 using System.Diagnostics;
 using System.IO;
