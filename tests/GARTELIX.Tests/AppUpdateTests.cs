@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using LayUI.Wpf.Global;
@@ -16,13 +17,15 @@ using Xunit;
 namespace GARTELIX.Tests
 {
     /// <summary>
-    /// Starts the stand-in update server on a free port and points http_proxy at it before the first request.
+    /// Starts the stand-in update server on a free port, trusts its certificate and points https_proxy at it
+    /// before the first request; plain http reaches no server.
     /// </summary>
     public sealed class UpdateServerFixture : IDisposable
     {
         public string DataFolder { get; } = Path.Combine(AppContext.BaseDirectory, "data");
 
         private readonly WebApplication _server;
+        private readonly X509Certificate2 _trusted = X509CertificateLoader.LoadCertificate(UpdateServer.Certificate.RawData);
 
         public UpdateServerFixture()
         {
@@ -31,18 +34,24 @@ namespace GARTELIX.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             _server = UpdateServer.Start(port, DataFolder);
-            Environment.SetEnvironmentVariable("http_proxy", $"http://127.0.0.1:{port}");
+            Environment.SetEnvironmentVariable("https_proxy", $"http://127.0.0.1:{port}");
+            using var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(_trusted);
         }
 
         public void Dispose()
         {
             _server.StopAsync().Wait();
+            using var store = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Remove(_trusted);
         }
     }
 
     public class AppUpdateTests : IClassFixture<UpdateServerFixture>
     {
-        private const string PackageUrl = "http://down.updates.example/UpdatePackages/GARTELIX_2.0.0.zip";
+        private const string PackageUrl = "https://down.updates.example/UpdatePackages/GARTELIX_2.0.0.zip";
         private readonly UpdateServerFixture _server;
 
         public AppUpdateTests(UpdateServerFixture server)

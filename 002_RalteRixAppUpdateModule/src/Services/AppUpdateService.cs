@@ -16,7 +16,7 @@ namespace RalteRix.AppUpdateModule.Services
             this.AppId = appid;
         }
 
-        WebApiClient webApiClient = new WebApiClient("http://api.updates.example/", 30);
+        WebApiClient webApiClient = new WebApiClient("https://api.updates.example/", 30);
         public async Task<AppVersionInfo> CheckForUpdatesAsync(Version VerNow)
         {
             try
