@@ -328,12 +328,6 @@ namespace RalteRix.AppUpdateModule.ViewModels
                     PackageMd5 = "",                       // 可选，MD5校验
                     AppId = AppUpdateService.AppId                       // 应用ID
                 };
-                Application.Current.Dispatcher.Invoke(() =>
-                {
-                    Close(false);
-                    Application.Current.Shutdown();
-
-                });
                 string cmcStr= param.ToCommandLineArgs(true);
 
                 ProcessStartInfo startInf = new ProcessStartInfo()
@@ -344,6 +338,12 @@ namespace RalteRix.AppUpdateModule.ViewModels
                     UseShellExecute = false,
                 };
                 Process.Start(startInf);
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    Close(false);
+                    Application.Current.Shutdown();
+
+                });
             }
             catch (Exception)
             {
