@@ -307,7 +307,7 @@ namespace GARTELIX.ConfigModule.Services
 
             if (backupVersion == null)
             {
-                throw new ArgumentNullException(nameof(BackupInfo), "任务备份信息不能为空");
+                throw new ArgumentNullException(nameof(backupVersion), "任务备份信息不能为空");
             }
             progressCallback?.Invoke(0);
             lock (_taskLock)
@@ -352,7 +352,7 @@ namespace GARTELIX.ConfigModule.Services
                     ExecuteType = "Restore"
                 };
             }
-            progressCallback?.Invoke(10);
+            progressCallback?.Invoke(MinProc);
 
             try
             {

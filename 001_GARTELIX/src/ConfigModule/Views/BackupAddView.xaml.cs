@@ -25,8 +25,7 @@ namespace GARTELIX.ConfigModule.Views
         }
 
         /// <summary>
-        /// Drag handlers are attached on every Loaded event; if the view is unloaded and loaded
-        /// again, each handler runs once more per load.
+        /// Drag handlers are detached before they are attached, so a view that is loaded again runs each once.
         /// </summary>
         private void BackupAddView_Loaded(object sender, RoutedEventArgs e)
         {
@@ -35,9 +34,13 @@ namespace GARTELIX.ConfigModule.Views
             txtAppName.SelectAll();
 
             // 注册拖拽事件
+            DragDropGrid.DragEnter -= DragDropGrid_DragEnter;
             DragDropGrid.DragEnter += DragDropGrid_DragEnter;
+            DragDropGrid.DragOver -= DragDropGrid_DragOver;
             DragDropGrid.DragOver += DragDropGrid_DragOver;
+            DragDropGrid.DragLeave -= DragDropGrid_DragLeave;
             DragDropGrid.DragLeave += DragDropGrid_DragLeave;
+            DragDropGrid.Drop -= DragDropGrid_Drop;
             DragDropGrid.Drop += DragDropGrid_Drop;
         }
 
