@@ -41,7 +41,7 @@ namespace GARTELIX.ConfigModule.Services
         private readonly ReaderWriterLockSlim _executeLock = new ReaderWriterLockSlim(LockRecursionPolicy.NoRecursion);
         private readonly object _taskLock = new object();
         /// <summary>
-        /// 5 matches the value reported once the version folder exists. 99 leaves 100 for after the
+        /// MinProc is reported once the version folder exists. 99 leaves 100 for after the
         /// checksum is written and the task is saved.
         /// </summary>
         private readonly int MinProc = 5;
@@ -133,8 +133,6 @@ namespace GARTELIX.ConfigModule.Services
         {
             // 1. 校验任务合法性
             BackupTask backupTask = _configCacheService.GetTaskById(taskId);
-            // Logs are labelled with the task ID, not the task name.
-            string taskName = backupTask?.TaskId;
             if (backupTask == null)
             {
                 throw new BackupExecuteException("任务不存在")
@@ -170,7 +168,7 @@ namespace GARTELIX.ConfigModule.Services
                 FileHelper.CreateDirectory(backupRootDir);
 
                 // 3. 生成备份并开始执行备份
-                progressCallback?.Invoke(5);
+                progressCallback?.Invoke(MinProc);
                 BackupInfo versionInfo = new BackupInfo(nowTimeDirName,null, nowTime);
                 foreach (var source in backupTask.SourceInfos) // 开始复制必要信息
                 {
@@ -179,7 +177,7 @@ namespace GARTELIX.ConfigModule.Services
                     // An invalid source is logged and skipped and does not fail the backup.
                     if (!source.IsPathValid()) // 逐个排除不合法任务
                     {
-                        LogBackupResult(taskName, backupRootDir, $"文件[{source.SourcePath}]无效，跳过");
+                        LogBackupResult(taskId, backupRootDir, $"文件[{source.SourcePath}]无效，跳过");
                     }
 
                     else if (source.SourceType == BackupSourceType.File) // 文件直接复制
@@ -206,14 +204,13 @@ namespace GARTELIX.ConfigModule.Services
                     // to MaxProc.
                     if (!backfile.IsFilePathValid()) // 逐个排除不合法任务
                     {
-                        LogBackupResult(taskName, backupRootDir, $"文件[{backfile.SourcePath}]无效，跳过");
+                        LogBackupResult(taskId, backupRootDir, $"文件[{backfile.SourcePath}]无效，跳过");
                         processedFiles++;
                         UpdateProgress(processedFiles, totalFiles, MinProc, MaxProc, progressCallback);
                         continue;
                     }
 
                     string backFileFullPath = Path.Combine(backupRootDir, backfile.BackupFileName);
-                    string backDirPath = Path.GetDirectoryName(backFileFullPath);
 
                     // 直接复制备份，这个方法就是文件夹不存在创建文件夹再复制
                     FileHelper.TryCopy(backfile.GetFullSourcePath(), backFileFullPath, true);
@@ -234,7 +231,7 @@ namespace GARTELIX.ConfigModule.Services
 
                 progressCallback?.Invoke(100);
 
-                LogBackupResult(taskName, backupRootDir, "备份成功");
+                LogBackupResult(taskId, backupRootDir, "备份成功");
 
                 return backupRootDir;
             }
@@ -243,7 +240,7 @@ namespace GARTELIX.ConfigModule.Services
                 // -2 means cancelled and -1 means failed; callers tell these apart from 0–100. A
                 // cancelled backup keeps its partly copied folder and is not added to the task.
                 progressCallback?.Invoke(-2);
-                LogBackupResult(taskName, backupRootDir, "备份被取消");
+                LogBackupResult(taskId, backupRootDir, "备份被取消");
                 throw;
             }
             catch (Exception ex) // 出现异常，备份失败
@@ -252,11 +249,11 @@ namespace GARTELIX.ConfigModule.Services
                 if (FileHelper.DirectoryExists(backupRootDir))
                     FileHelper.DeleteDirectory(backupRootDir, true);
 
-                LogBackupResult(taskName, backupRootDir, $"备份失败：{ex.Message}");
+                LogBackupResult(taskId, backupRootDir, $"备份失败：{ex.Message}");
                 progressCallback?.Invoke(-1);
                 // The original exception is kept as the inner exception. By this point the version
                 // folder has been removed and nothing has been recorded in the task.
-                throw new BackupExecuteException($"任务[{taskName}]备份失败：{ex.Message}", ex)
+                throw new BackupExecuteException($"任务[{taskId}]备份失败：{ex.Message}", ex)
                 {
                     ExecuteType = "Backup"
                 };
@@ -271,10 +268,10 @@ namespace GARTELIX.ConfigModule.Services
             if (Directory.Exists(dirPath))
             {
                 //判断是否存在文件
-                var Files = Directory.GetFiles(dirPath);
-                if (Files.Length>0)
+                var files = Directory.GetFiles(dirPath);
+                if (files.Length>0)
                 {
-                    foreach (var fileName in Files)
+                    foreach (var fileName in files)
                     {
                         backupFiles.Add(new BackupFile(fileName));
                     }
@@ -444,9 +441,9 @@ namespace GARTELIX.ConfigModule.Services
         /// 校验任务级文件完整性（通过校验文件比对备份文件MD5）
         /// </summary>
         /// <param name="backupDir">任务备份目录</param>
-        /// <param name="backupTask">完整BackupTask对象</param>
+        /// <param name="backupVersion">备份版本BackupInfo对象</param>
         /// <returns>完整返回true，损坏返回false</returns>
-        private bool VerifyTaskChecksumFile(string backupDir, BackupInfo backupTask)
+        private bool VerifyTaskChecksumFile(string backupDir, BackupInfo backupVersion)
         {
             // 校验文件路径：任务备份目录/task.checksum
             string checksumPath = PathHelper.Combine(backupDir, "task.checksum");
@@ -485,7 +482,7 @@ namespace GARTELIX.ConfigModule.Services
                 string expectedMd5 = parts[2];
 
                 // 2. 校验备份文件是否存在
-                if (backupTask.BackupFiles.FirstOrDefault(f => f.UUID == backFileUUID) == null)
+                if (backupVersion.BackupFiles.FirstOrDefault(f => f.UUID == backFileUUID) == null)
                 {
                     return false;
                 }
