@@ -109,7 +109,7 @@ namespace GARTELIX.Tests
             Assert.Equal("已是最新版本", viewModel.UpdateTitle);
             Assert.Equal("2.0.0", viewModel.LatestVersion);
             Assert.Equal(0, viewModel.UiStep);
-            Assert.Equal("我知道了", viewModel.NoBUttonText);
+            Assert.Equal("我知道了", viewModel.NoButtonText);
 
             viewModel = OpenDialog("NoSuchApp");
             Assert.Equal("检查版本更新失败", viewModel.UpdateTitle);

@@ -16,12 +16,12 @@ namespace RalteRix.AppUpdateModule.Entities
 
         public UpdateType GetUpdateType()
         {
-            Version LocalVersion= Assembly.GetEntryAssembly().GetName().Version;
-            if (this.IsForceUpdate&& LocalVersion < Version.Parse(this.ForceUpdateMinVersion))
+            Version localVersion= Assembly.GetEntryAssembly().GetName().Version;
+            if (this.IsForceUpdate&& localVersion < Version.Parse(this.ForceUpdateMinVersion))
             {
                 return UpdateType.Forced;
             }
-            else if (LocalVersion<Version.Parse(this.LatestVersion))
+            else if (localVersion<Version.Parse(this.LatestVersion))
             {
                 return UpdateType.Optional; // 可选更新
             }

@@ -17,7 +17,7 @@ namespace RalteRix.AppUpdateModule.Services
         }
 
         WebApiClient webApiClient = new WebApiClient("https://api.updates.example/", 30);
-        public async Task<AppVersionInfo> CheckForUpdatesAsync(Version VerNow)
+        public async Task<AppVersionInfo> CheckForUpdatesAsync(Version localVersion)
         {
             try
             {

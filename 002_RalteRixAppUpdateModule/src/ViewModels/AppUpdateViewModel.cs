@@ -36,11 +36,11 @@ namespace RalteRix.AppUpdateModule.ViewModels
             get { return _YesButtonText; }
             set { SetProperty(ref _YesButtonText, value); }
         }
-        private string _NoBUttonText;
-        public string NoBUttonText
+        private string _NoButtonText;
+        public string NoButtonText
         {
-            get { return _NoBUttonText; }
-            set { SetProperty(ref _NoBUttonText, value); }
+            get { return _NoButtonText; }
+            set { SetProperty(ref _NoButtonText, value); }
         }
 
         
@@ -190,7 +190,7 @@ namespace RalteRix.AppUpdateModule.ViewModels
         {
             UiStep = step;
             YesButtonText = yes;
-            NoBUttonText = no;
+            NoButtonText = no;
 
         }
 
@@ -249,14 +249,14 @@ namespace RalteRix.AppUpdateModule.ViewModels
                         Progress = 0;
                         DownloadTips = "准备下载更新器...";
                         await AppUpdateService.DownloadUpdatePackage("https://down.updates.example/UpdatePackages/Updater.exe", UpdatePath,
-                        (a, b, c) =>
+                        (bytesRead, totalBytes, progress) =>
                         {
-                            BytesRead = a;
-                            TotalBytes = b;
-                            Progress = c;
-                            DownloadTips = $"正在下载更新器... ({a}/{b})";
+                            BytesRead = bytesRead;
+                            TotalBytes = totalBytes;
+                            Progress = progress;
+                            DownloadTips = $"正在下载更新器... ({bytesRead}/{totalBytes})";
 
-                            if (a >= b || c >= 100)
+                            if (bytesRead >= totalBytes || progress >= 100)
                             {
                                 DownloadTips = $"更新器下载完成";
 
@@ -270,23 +270,23 @@ namespace RalteRix.AppUpdateModule.ViewModels
                     Progress = 0;
                     DownloadTips = "准备下载升级包...";
 
-                    await AppUpdateService.DownloadUpdatePackage(UpdateInfo.UpdatePackageUrl, UpdatePackagePath, (a, b, c) =>
+                    await AppUpdateService.DownloadUpdatePackage(UpdateInfo.UpdatePackageUrl, UpdatePackagePath, (bytesRead, totalBytes, progress) =>
                     {
-                        BytesRead = a;
-                        TotalBytes = b;
-                        Progress = c;
-                        DownloadTips = $"正在下载升级包... ({a}/{b})";
+                        BytesRead = bytesRead;
+                        TotalBytes = totalBytes;
+                        Progress = progress;
+                        DownloadTips = $"正在下载升级包... ({bytesRead}/{totalBytes})";
 
-                        if (a >= b || c >= 100)
+                        if (bytesRead >= totalBytes || progress >= 100)
                         {
                             DownloadTips = $"升级包下载完成";
                             UpdateState(8, "立即更新", "");
 
                             Task.Run(async () =>
                             {
-                                for (int cout = 5; cout > 0; cout--)
+                                for (int count = 5; count > 0; count--)
                                 {
-                                    UpdateState(8, $"立即更新 ({cout})", "");
+                                    UpdateState(8, $"立即更新 ({count})", "");
                                     await Task.Delay(1000);
                                 }
                                 StartUpdate();
@@ -328,16 +328,15 @@ namespace RalteRix.AppUpdateModule.ViewModels
                     PackageMd5 = "",                       // 可选，MD5校验
                     AppId = AppUpdateService.AppId                       // 应用ID
                 };
-                string cmcStr= param.ToCommandLineArgs(true);
 
-                ProcessStartInfo startInf = new ProcessStartInfo()
+                ProcessStartInfo startInfo = new ProcessStartInfo()
                 {
 
                     FileName = UpdatePath,
-                    Arguments = cmcStr,
+                    Arguments = param.ToCommandLineArgs(true),
                     UseShellExecute = false,
                 };
-                Process.Start(startInf);
+                Process.Start(startInfo);
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     Close(false);
