@@ -45,8 +45,8 @@ namespace GARTELIX.ConfigModule.Views
         {
             // The popup to close is carried in the button's Tag; a button whose Tag is not a Popup
             // does nothing.
-            if ((sender as LayButton) is { Tag: Popup tag })
-                tag.IsOpen = false;
+            if (sender is LayButton { Tag: Popup popup })
+                popup.IsOpen = false;
         }
     }
 }
