@@ -582,7 +582,7 @@ namespace GARTELIX.ConfigModule.Services
                     Directory.Delete(backupTaskDir, true);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Any throw, including a missing version folder, counts as a single error. It
                 // skips the remaining versions and the folder delete, but the task is still
@@ -628,7 +628,7 @@ namespace GARTELIX.ConfigModule.Services
                     FileHelper.Delete(PathHelper.Combine(backupDir, backfile.BackupFileName));
                     errorNum--;
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     //nothing
                 }
