@@ -120,7 +120,8 @@ namespace GARTELIX.Tests
         {
             var viewModel = new AppUpdateViewModel(new AppUpdateService(appId));
             viewModel.OnDialogOpened(new LayDialogParameter());
-            Assert.True(SpinWait.SpinUntil(() => viewModel.UpdateTitle != "正在检查更新...", TimeSpan.FromSeconds(30)));
+            // The check ends on a pool thread; NoButtonText is the last value it sets.
+            Assert.True(SpinWait.SpinUntil(() => viewModel.NoButtonText != null, TimeSpan.FromSeconds(30)));
             return viewModel;
         }
     }
